@@ -49,7 +49,10 @@ namespace VisibilityWPF.Common
             // one.
             Socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             var sendBytes = Encoding.UTF8.GetBytes(Password);
-            var point = new IPEndPoint(IPAddress.Broadcast, Port);
+            // VISIBILITY_SEARCH_ADDRESS points the search at one address, such as 127.0.0.1;
+            // unset, it goes to the broadcast address.
+            var address = Environment.GetEnvironmentVariable("VISIBILITY_SEARCH_ADDRESS");
+            var point = new IPEndPoint(string.IsNullOrEmpty(address) ? IPAddress.Broadcast : IPAddress.Parse(address), Port);
             Socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
             Socket.SendTo(sendBytes, 0, sendBytes.Length, SocketFlags.None, point);
             Task.Run(() =>

@@ -1,8 +1,7 @@
 using MQTTnet;
-using MQTTnet.Client;
-using MQTTnet.Client.Options;
 using MQTTnet.Formatter;
 using System;
+using System.Threading.Tasks;
 
 
 namespace VisibilityWPF.Common
@@ -22,43 +21,48 @@ namespace VisibilityWPF.Common
 
         public MQTTHelper(string ip)
         {
-            var factory = new MqttFactory();
+            var factory = new MqttClientFactory();
             Client = factory.CreateMqttClient();
-            Client.UseConnectedHandler(e =>
+            Client.ConnectedAsync += e =>
             {
                 if (!Once)
                 {
                     Subscribe(client_tpoic);
                 }
                 ConnectSuccessAction?.Invoke();
-            });
-            Client.UseDisconnectedHandler(e =>
+                return Task.CompletedTask;
+            };
+            Client.DisconnectedAsync += e =>
             {
                 if (!Once)
                 {
                     Client.ReconnectAsync();
                 }
                 ConnectFailAction?.Invoke();
-            });
-            Client.UseApplicationMessageReceivedHandler(e => MessageReceiveAction?.Invoke(e.ApplicationMessage.ConvertPayloadToString()));
+                return Task.CompletedTask;
+            };
+            Client.ApplicationMessageReceivedAsync += e =>
+            {
+                MessageReceiveAction?.Invoke(e.ApplicationMessage.ConvertPayloadToString());
+                return Task.CompletedTask;
+            };
             RemoteIP = ip;
 
         }
 
         public void ConnectOnce()
         {
-            Once = true;
-            Connect();
+            Connect(true);
         }
 
-        public void Connect()
+        public void Connect(bool once = false)
         {
-            Once = false;
-            IMqttClientOptions options = new MqttClientOptionsBuilder()
+            Once = once;
+            MqttClientOptions options = new MqttClientOptionsBuilder()
                  .WithTcpServer(RemoteIP, port)
                  .WithProtocolVersion(MqttProtocolVersion.V311)
                  .WithCredentials("YOUR_MQTT_USERNAME", "YOUR_MQTT_PASSWORD")
-                 .WithCommunicationTimeout(TimeSpan.FromSeconds(5))
+                 .WithTimeout(TimeSpan.FromSeconds(5))
                  .Build();
             Client.ConnectAsync(options);
         }

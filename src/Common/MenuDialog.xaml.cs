@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using VisibilityWPF.DTO.Appsetting;
+using static VisibilityWPF.DTO.Appsetting;
 
 namespace VisibilityWPF.Common
 {
@@ -95,6 +95,7 @@ namespace VisibilityWPF.Common
                     break;
                 case "ButtonQuit":
                     {
+                        Collapse(sender, e);
                         appsetting.QuitEvent?.Invoke(false);
                     }
                     break;

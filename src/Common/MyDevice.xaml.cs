@@ -221,9 +221,9 @@ namespace VisibilityWPF.Common
         }
 
         /// <summary>
-        /// Normal counts as a warning here if Normal is ordered above None.
+        /// Neither None nor Normal is a warning; every warning level is above Normal.
         /// </summary>
-        public bool IsWarning { get { return VisibilityWarning1 > WarningEnum.None || VisibilityWarning2 > WarningEnum.None || TempWarning > WarningEnum.None; } }
+        public bool IsWarning { get { return VisibilityWarning1 > WarningEnum.Normal || VisibilityWarning2 > WarningEnum.Normal || TempWarning > WarningEnum.Normal; } }
 
         public bool IsError { get { return IsError1 || IsError2 || ThError; } }
 
@@ -371,8 +371,8 @@ namespace VisibilityWPF.Common
             this.LastTimestamp = result.timestamp;
             var datetime = GetDateTime(result.timestamp);
             this.TransformTime.Text = "传输时间：" + datetime.ToString("yyyy/MM/dd HH:mm:ss");
-            // These capture the error and warning state before this message is applied. At the
-            // end, the refresh callbacks fire only when the overall state actually flipped.
+            // These capture the error and warning state before this message is applied, for
+            // RefreshFilter.
             var tempIsError = this.IsError;
             var tempIsWarning = this.IsWarning;
             // The fault sound plays only on the change from no fault to fault. It stays silent
@@ -417,12 +417,12 @@ namespace VisibilityWPF.Common
                 this.ClearCamera2();
                 this.IsError2 = false;
             }
-            // "00" is the all-good status. It skips fault display, and the refresh callbacks are
-            // not invoked on this path.
+            // "00" is the all-good status. It skips fault display.
             if (result.status == "00")
             {
                 this.ThError = false;
                 this.ShowStatus(result);
+                RefreshFilter(tempIsError, tempIsWarning);
                 return;
             }
             if (result.status == "01" || result.status == "03")
@@ -464,6 +464,7 @@ namespace VisibilityWPF.Common
                 this.VisibilityWarning1 = WarningEnum.None;
                 this.VisibilityWarning2 = WarningEnum.None;
                 this.TempWarning = WarningEnum.None;
+                RefreshFilter(tempIsError, tempIsWarning);
                 return;
             }
             // "04" and "05" are combined codes. "04" shows both the sensor fault ("02") and the
@@ -484,6 +485,14 @@ namespace VisibilityWPF.Common
                 ShowError(result.id, result.status);
             }
             ShowStatus(result);
+            RefreshFilter(tempIsError, tempIsWarning);
+        }
+
+        /// <summary>
+        /// The refresh callbacks fire only when the overall state flipped.
+        /// </summary>
+        private void RefreshFilter(bool tempIsError, bool tempIsWarning)
+        {
             if (tempIsError != this.IsError)
                 RefreshError?.Invoke();
             if (tempIsWarning != this.IsWarning)

@@ -98,7 +98,7 @@ namespace VisibilityWPF.Pages
         {
             Appsetting.MyDevice.TryRemove(device._ip, out _);
             Appsetting.MyDeviceALL.Remove(device);
-            Appsetting.appsetting.SaveDevice();
+            // RefreshMyDevice saves the map.
             RefreshMyDevice();
         }
 

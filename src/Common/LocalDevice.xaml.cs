@@ -46,8 +46,7 @@ public partial class LocalDevice : UserControl
 					this.Dispatcher?.Invoke(() =>
 					{
 						// The move happens only if the ip is still in LocalDevice. If the remove
-						// fails, broadcast is left unset and the device_sn lookups below act on it
-						// anyway.
+						// fails, broadcast is left unset and its settings are not touched.
 						if (Appsetting.LocalDevice.TryRemove(ip, out var broadcast))
 						{
 							Appsetting.MyDevice.TryAdd(ip, broadcast);
@@ -57,6 +56,7 @@ public partial class LocalDevice : UserControl
 						// This connection only checks that the device is reachable, so it is
 						// closed once the device has been moved.
 						MQTTHelper.Disconnect();
+						if (broadcast == null) return;
 						//删除设备配置
 						Appsetting.DeviceSetting.TryRemove(broadcast.device_sn, out var v);
 						//在加入设备配置

@@ -73,8 +73,7 @@ namespace VisibilityWPF.Common
         }
         public void Disconnect()
         {
-            Client.DisconnectAsync();
-            Client.Dispose();
+            Client.DisconnectAsync().ContinueWith(t => Client.Dispose());
         }
 
     }

@@ -154,9 +154,8 @@ public partial class ManagerDeviceDialog : UserControl
         //设置用户的配置
         if (!Appsetting.DeviceSetting.TryGetValue(broadcast.device_sn, out var deviceset))
         {
-            // If the device has no saved settings, the controls keep their previous values. Saving
-            // would then write those values for this device.
-            return;
+            // A device with no saved settings shows the defaults, not the previous device's values.
+            deviceset = new DeviceSettingInfo();
         }
         ThirdCheckButton.IsChecked = deviceset.IsThirdChecked;
         FourthCheckButton.IsChecked = deviceset.IsFourthChecked;

@@ -132,13 +132,17 @@ namespace VisibilityWPF.Common
             // Replaces each camera's shown reading with the most frequent value collected over the
             // last interval. Example: samples {12, 12, 30} give 12. On a tie, the first value seen
             // wins. An empty list gives null, and ShowStatus then falls back to the raw reading.
-            // This runs on a timer thread, not the UI thread.
-            var data1 = camera1List.GroupBy(x => x).OrderByDescending(q => q.Count()).FirstOrDefault();
-            this.camera1Detect = data1?.Key;
-            this.camera1List.Clear();
-            var data2 = camera2List.GroupBy(x => x).OrderByDescending(q => q.Count()).FirstOrDefault();
-            this.camera2Detect = data2?.Key;
-            this.camera2List.Clear();
+            // This fires on a timer thread, so the work goes through the Dispatcher, where
+            // ReceiveMessage adds to the lists.
+            this.Dispatcher.Invoke(() =>
+            {
+                var data1 = camera1List.GroupBy(x => x).OrderByDescending(q => q.Count()).FirstOrDefault();
+                this.camera1Detect = data1?.Key;
+                this.camera1List.Clear();
+                var data2 = camera2List.GroupBy(x => x).OrderByDescending(q => q.Count()).FirstOrDefault();
+                this.camera2Detect = data2?.Key;
+                this.camera2List.Clear();
+            });
         }
 
         /// <summary>

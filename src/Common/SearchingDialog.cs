@@ -22,17 +22,17 @@ namespace VisibilityWPF.Common
 
         private System.Timers.Timer Timer { get; set; }
 
-        private BoradcastHelper boradcastHelper { get; set; }
+        private BroadcastHelper broadcastHelper { get; set; }
 
         public SearchingDialog()
         {
             this.InitializeComponent();
-            boradcastHelper = new BoradcastHelper();
+            broadcastHelper = new BroadcastHelper();
             Timer = new System.Timers.Timer();
             Timer.AutoReset = false;
             // Interval is SearchingTimeout in seconds converted to milliseconds. AutoReset is off,
             // so each search fires the timer once.
-            Timer.Interval = BoradcastHelper.SearchingTimeout * 1000;
+            Timer.Interval = BroadcastHelper.SearchingTimeout * 1000;
             Timer.Elapsed += Timer_Elapsed;
             Timer.Enabled = false;
             // Both buttons start a new broadcast and restart the timer through ShowMode.
@@ -59,9 +59,9 @@ namespace VisibilityWPF.Common
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             Timer.Stop();
-            boradcastHelper.Close();
+            broadcastHelper.Close();
             // Finding no devices goes to the fail view.
-            if (boradcastHelper.Count < 1)
+            if (broadcastHelper.Count < 1)
             {
                 this.Dispatcher.Invoke(() => this.ShowMode(VisibilityWPF.Common.ShowMode.SearchingFail));
                 return;
@@ -70,7 +70,7 @@ namespace VisibilityWPF.Common
                 bool changed = false;
                 // Deferred query that runs again on each enumeration, so it always filters against
                 // the current MyDevice keys.
-                var wifi = boradcastHelper.result.Where(x => !Appsetting.MyDevice.ContainsKey(x.Key));
+                var wifi = broadcastHelper.result.Where(x => !Appsetting.MyDevice.ContainsKey(x.Key));
 
                 // A saved device whose serial shows up under a new key is moved to that key. Its
                 // MyDeviceALL entries with that serial are dropped.
@@ -120,7 +120,7 @@ namespace VisibilityWPF.Common
             this.CanvasSearchingFail.Visibility = Visibility.Collapsed;
             this.CanvasSearchingSuccess.Visibility = Visibility.Collapsed;
             Timer.Stop();
-            boradcastHelper.Close();
+            broadcastHelper.Close();
         }
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace VisibilityWPF.Common
                 case VisibilityWPF.Common.ShowMode.Searching:
                     this.CanvasSearching.Visibility = Visibility.Visible;
                     // Searching mode always broadcasts again and restarts the timeout.
-                    boradcastHelper.Broadcast();
+                    broadcastHelper.Broadcast();
                     Timer.Start();
                     break;
                 case VisibilityWPF.Common.ShowMode.SearchingSuccess:

@@ -12,7 +12,7 @@ using Xunit;
 namespace VisibilityWPF.Tests
 {
     /// <summary>
-    /// Search, add and watch through BoradcastHelper and MQTTHelper, with the stand-in playing the
+    /// Search, add and watch through BroadcastHelper and MQTTHelper, with the stand-in playing the
     /// station in this process.
     /// </summary>
     public class StationTests
@@ -41,7 +41,7 @@ namespace VisibilityWPF.Tests
         {
             Environment.SetEnvironmentVariable("VISIBILITY_SEARCH_ADDRESS", "127.0.0.1");
             using var station = await StartStation(config => config["info"]["device_name"] = name);
-            var helper = new BoradcastHelper();
+            var helper = new BroadcastHelper();
 
             helper.Broadcast();
             await WaitUntil(() => helper.Count > 0);

@@ -12,7 +12,7 @@ using VisibilityWPF.DTO;
 namespace VisibilityWPF.Common
 {
     //设备广播帮助类
-    internal class BoradcastHelper
+    internal class BroadcastHelper
     {
         /// <summary>
         /// 搜索的端口

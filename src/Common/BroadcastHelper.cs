@@ -74,7 +74,7 @@ namespace VisibilityWPF.Common
                         // The whole 65535-byte buffer is decoded, not just the bytes received; the
                         // buffer is zeroed after each packet so earlier data does not leak into
                         // the next one.
-                        var jsongString = Encoding.UTF8.GetString(buffer);
+                        var jsonString = Encoding.UTF8.GetString(buffer);
                         // The check comes after ReceiveFrom returns, so a stop request takes
                         // effect only when a packet arrives or the receive fails.
                         if (flag)
@@ -86,14 +86,14 @@ namespace VisibilityWPF.Common
                             // A packet that is not device JSON, including this host's own
                             // broadcast, fails to parse or gives null and is skipped by the inner
                             // catch.
-                            var @object = JsonConvert.DeserializeObject<BroadcastInfo>(jsongString);
-                            if (string.IsNullOrEmpty(@object.device_name))
+                            var broadcastInfo = JsonConvert.DeserializeObject<BroadcastInfo>(jsonString);
+                            if (string.IsNullOrEmpty(broadcastInfo.device_name))
                             {
-                                @object.device_name = "未命名设备";
+                                broadcastInfo.device_name = "未命名设备";
                             }
                             // Keyed by the sender's address; a repeat reply from the same device
                             // keeps the first entry.
-                            result.TryAdd((endPoint as IPEndPoint)?.Address.ToString()?.Trim(), @object);
+                            result.TryAdd((endPoint as IPEndPoint)?.Address.ToString()?.Trim(), broadcastInfo);
                         }
                         catch
                         {

@@ -17,7 +17,7 @@ namespace VisibilityWPF.Common
         private string RemoteIP { get; set; }
         private static readonly int port = 1883;
         private bool Once { get; set; } = true;
-        private static readonly string client_tpoic = "/transfer/client_sender";
+        private static readonly string client_topic = "/transfer/client_sender";
 
         public MQTTHelper(string ip)
         {
@@ -27,7 +27,7 @@ namespace VisibilityWPF.Common
             {
                 if (!Once)
                 {
-                    Subscribe(client_tpoic);
+                    Subscribe(client_topic);
                 }
                 ConnectSuccessAction?.Invoke();
                 return Task.CompletedTask;

@@ -867,8 +867,8 @@ namespace VisibilityWPF.Common
             // (1 second = 10,000,000 ticks). Example: 86400 gives the epoch plus one day, shown in
             // local time. The value is never treated as milliseconds, so a millisecond timestamp
             // would land far in the future.
-            DateTime dateTimeStart = TimeZoneInfo.ConvertTime(new System.DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Utc), TimeZoneInfo.Local);
-            long lTime = timeStamp * 10000000;
+            DateTime dateTimeStart = TimeZoneInfo.ConvertTime(DateTime.UnixEpoch, TimeZoneInfo.Local);
+            long lTime = timeStamp * TimeSpan.TicksPerSecond;
             TimeSpan toNow = new TimeSpan(lTime);
             return dateTimeStart.Add(toNow);
         }

@@ -1,4 +1,3 @@
-using NPOI.Util.Collections;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

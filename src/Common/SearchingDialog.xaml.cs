@@ -69,13 +69,13 @@ namespace VisibilityWPF.Common
                 bool changed = false;
                 // Deferred query that runs again on each enumeration, so it always filters against
                 // the current MyDevice keys.
-                var wifi = broadcastHelper.result.Where(x => !Appsetting.MyDevice.ContainsKey(x.Key));
+                var newDevices = broadcastHelper.result.Where(x => !Appsetting.MyDevice.ContainsKey(x.Key));
 
                 // A saved device whose serial shows up under a new key is moved to that key. Its
                 // MyDeviceALL entries with that serial are dropped.
                 foreach (var item in Appsetting.MyDevice)
                 {
-                    foreach (var found in wifi.Where(x => x.Value.device_sn == item.Value.device_sn))
+                    foreach (var found in newDevices.Where(x => x.Value.device_sn == item.Value.device_sn))
                     {
                         BroadcastInfo removed;
                         if (Appsetting.MyDevice.TryRemove(item.Key, out removed))
@@ -93,15 +93,15 @@ namespace VisibilityWPF.Common
                 }
 
                 // Excludes devices that were just moved into MyDevice or are already local.
-                wifi = wifi.Where(x => !Appsetting.MyDevice.ContainsKey(x.Key));
-                wifi = wifi.Where(x => !Appsetting.LocalDevice.ContainsKey(x.Key));
+                newDevices = newDevices.Where(x => !Appsetting.MyDevice.ContainsKey(x.Key));
+                newDevices = newDevices.Where(x => !Appsetting.LocalDevice.ContainsKey(x.Key));
                 // Counted before the adds below, because adding to LocalDevice would drop them
                 // from this query.
-                var count = wifi.Count();
+                var count = newDevices.Count();
 
-                foreach (var wfs in wifi)
+                foreach (var newDevice in newDevices)
                 {
-                        Appsetting.LocalDevice.TryAdd(wfs.Key, wfs.Value);
+                        Appsetting.LocalDevice.TryAdd(newDevice.Key, newDevice.Value);
                 }
 
                 this.ShowMode(VisibilityWPF.Common.ShowMode.SearchingSuccess,count);
